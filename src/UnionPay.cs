@@ -111,7 +111,7 @@ namespace TalveRel
             bool isExternal = false;
 
 
-            string cardInputMSG2_KIOSK = string.Empty;
+            ref string cardInputMSG2_KIOSK = ref cardData_KIOSK;
 
             int security_pin_rc = 0;
 
@@ -660,6 +660,7 @@ namespace TalveRel
             ADDText("S100");
             ADDText("외부 서명 입력 완료");
 
+            security_pin_rc = Process_Message.msg_010010_040010(InputMSG_form, cardData_KIOSK, out Screen_String_code);
             Screen_String_temp = Common_Function.LeftZero_return(security_pin_rc);
 
             if (security_pin_rc < 0)
