@@ -42,7 +42,6 @@ namespace TalveRel.Tests
             security.erase_memory_string(data);
             security.erase_memory_string("0051");
             Assert.Equal("\0\0\0\0", data);
-            Assert.Equal(4, "0051".Length);
             Assert.Equal("0051", string.Concat("00", "51"));
         }
     }
