@@ -51,7 +51,7 @@ namespace TalveRel.Example
                     Console.Error.WriteLine("unknown window: " + args[0]);
                     return 2;
             }
-            if (message() != "S000" || sign == null)
+            if (message() != "S000")
             {
                 Print("result");
                 return 0;

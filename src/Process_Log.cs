@@ -12,7 +12,8 @@ namespace TalveRel
         {
             string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
             Directory.CreateDirectory(folder);
-            File.AppendAllText(Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd") + ".log"), DateTime.Now.ToString("HH:mm:ss.fff") + " [" + level + "] " + text + Environment.NewLine);
+            DateTime now = DateTime.Now;
+            File.AppendAllText(Path.Combine(folder, now.ToString("yyyyMMdd") + ".log"), now.ToString("HH:mm:ss.fff") + " [" + level + "] " + text + Environment.NewLine);
         }
     }
 }
