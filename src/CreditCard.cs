@@ -91,9 +91,12 @@ namespace TalveRel
             // timeout.
             timer_Sign.Interval = Convert.ToInt32(Define_Global.g_SIGN_TIMEOUT_FLAG) * 1000;
             timer_Sign.Elapsed += timer_Sign_Elapsed;
+            // Both timers are raised on the window's thread, which owns its controls.
+            timer_Sign.SynchronizingObject = this;
             // One-second delay between the end of a transaction and the form closing itself.
             timer_End.Interval = 1000.0;
             timer_End.Elapsed += timer_End_Elapsed;
+            timer_End.SynchronizingObject = this;
             // Show creates the window, and it is then pushed behind other windows and minimized,
             // so it exists without coming into view.
             Show();
@@ -120,8 +123,10 @@ namespace TalveRel
             button_Cancel.BackColor = Color.White;
             timer_Sign.Interval = Convert.ToInt32(Define_Global.g_SIGN_TIMEOUT_FLAG) * 1000;
             timer_Sign.Elapsed += timer_Sign_Elapsed;
+            timer_Sign.SynchronizingObject = this;
             timer_End.Interval = 1000.0;
             timer_End.Elapsed += timer_End_Elapsed;
+            timer_End.SynchronizingObject = this;
             Show();
             TopMost = false;
             SendToBack();
@@ -203,8 +208,12 @@ namespace TalveRel
 
         private void button_Cancel_Click(object sender, EventArgs e)
         {
-            // Cancel reports rc 52 and "S052" and re-enables card reading. FormSendEvent must have
-            // a subscriber, because it is invoked without a null check.
+            // Cancel reports rc 52 and "S052", ends a signature wait with the card held for it and
+            // re-enables card reading. FormSendEvent must have a subscriber, because it is invoked
+            // without a null check.
+            timer_Sign.Stop();
+            new Process_Security().erase_memory_string(cardData_KIOSK);
+            cardData_KIOSK = string.Empty;
             rc_form = 52;
             outputMSG_form = "S052";
             Define_Global.isCardRead_Possible = true;
@@ -249,8 +258,8 @@ namespace TalveRel
             Process_CardReader process_CardReader = new Process_CardReader();
             // Cancelling the signature no longer applies once the wait has ended.
             Define_Global.isSignCancel_Possible = false;
-            cardData_KIOSK = string.Empty;
             process_Security.erase_memory_string(cardData_KIOSK);
+            cardData_KIOSK = string.Empty;
             timer_Sign.Stop();
             Define_Global.isCardRead_Possible = true;
             process_CardReader.status_serial();
@@ -305,35 +314,39 @@ namespace TalveRel
                             log.write_file_string(1, "IC카드리딩시작");
                             Define_Global.isSignCancel_Possible = true;
                             empty = process_CardReader.port1_proc_cardread(text2, "1");
-                            // The reader reply is split on 0x1C separators, starting after its
+                            // A card read reply is split on 0x1C separators, starting after its
                             // first character. Only the third field (text3) and the eighth field
-                            // (text4) are kept. The reply needs at least eight separators; if one
-                            // is missing, IndexOf returns -1 and the following Substring throws.
-                            int num2 = empty.IndexOf('\u001c', 0);
-                            empty.Substring(1, num2 - 1);
-                            int num3 = empty.IndexOf('\u001c', num2 + 1);
-                            empty.Substring(num2 + 1, num3 - 1 - num2);
-                            int num4 = empty.IndexOf('\u001c', num3 + 1);
-                            string text3 = empty.Substring(num3 + 1, num4 - 1 - num3);
-                            int num5 = empty.IndexOf('\u001c', num4 + 1);
-                            empty.Substring(num4 + 1, num5 - 1 - num4);
-                            int num6 = empty.IndexOf('\u001c', num5 + 1);
-                            empty.Substring(num5 + 1, num6 - 1 - num5);
-                            int num7 = empty.IndexOf('\u001c', num6 + 1);
-                            empty.Substring(num6 + 1, num7 - 1 - num6);
-                            int num8 = empty.IndexOf('\u001c', num7 + 1);
-                            empty.Substring(num7 + 1, num8 - 1 - num7);
-                            int num9 = empty.IndexOf('\u001c', num8 + 1);
-                            string text4 = empty.Substring(num8 + 1, num9 - 1 - num8);
-                            // This return skips the shared tail at the end of the method.
-                            // isCardRead_Possible stays false, timer_End is not started and
-                            // outputMSG_form is not updated; the caller stores 70 as rc.
-                            if (text3 == "M" && (text4.Substring(0, 1) == "2" || text4.Substring(0, 1) == "6"))
+                            // (text4) are kept. A short answer (0051, K998, 0041) has no fields
+                            // and is reported by the checks below.
+                            if (empty.Length > 22)
                             {
-                                process_Security.erase_memory_string(empty);
-                                process_Security.erase_memory_string(cardData_KIOSK);
-                                num = 70;
-                                return 70;
+                                int num2 = empty.IndexOf('\u001c', 0);
+                                empty.Substring(1, num2 - 1);
+                                int num3 = empty.IndexOf('\u001c', num2 + 1);
+                                empty.Substring(num2 + 1, num3 - 1 - num2);
+                                int num4 = empty.IndexOf('\u001c', num3 + 1);
+                                string text3 = empty.Substring(num3 + 1, num4 - 1 - num3);
+                                int num5 = empty.IndexOf('\u001c', num4 + 1);
+                                empty.Substring(num4 + 1, num5 - 1 - num4);
+                                int num6 = empty.IndexOf('\u001c', num5 + 1);
+                                empty.Substring(num5 + 1, num6 - 1 - num5);
+                                int num7 = empty.IndexOf('\u001c', num6 + 1);
+                                empty.Substring(num6 + 1, num7 - 1 - num6);
+                                int num8 = empty.IndexOf('\u001c', num7 + 1);
+                                empty.Substring(num7 + 1, num8 - 1 - num7);
+                                int num9 = empty.IndexOf('\u001c', num8 + 1);
+                                string text4 = empty.Substring(num8 + 1, num9 - 1 - num8);
+                                // This return skips the shared tail at the end of the method:
+                                // outputMSG_form is not updated and the caller stores 70 as rc.
+                                // timer_End re-enables reading and closes the form.
+                                if (text3 == "M" && (text4.Substring(0, 1) == "2" || text4.Substring(0, 1) == "6"))
+                                {
+                                    process_Security.erase_memory_string(empty);
+                                    process_Security.erase_memory_string(cardData_KIOSK);
+                                    num = 70;
+                                    timer_End.Start();
+                                    return 70;
+                                }
                             }
                             // The reader reply carries its result code at positions 10 to 13, and
                             // "0000" means the card was read. The reply is kept in cardData_KIOSK
@@ -550,6 +563,11 @@ namespace TalveRel
                 ADDText("K082");
                 ADDText("명령 처리 중...");
                 strMSG = "K082";
+                // A card held on this window for its signature keeps the window and its result.
+                if (cardData_KIOSK.Length > 0)
+                {
+                    return num;
+                }
             }
             // Shared tail: erase the reply, then publish the message and return code for Getrc and
             // GetoutputMessage.
@@ -599,8 +617,8 @@ namespace TalveRel
                 ADDText(empty + strMSG);
                 strMSG = empty + strMSG;
             }
-            cardData_KIOSK = string.Empty;
             process_Security.erase_memory_string(cardData_KIOSK);
+            cardData_KIOSK = string.Empty;
             isPossible = true;
             Define_Global.isSignCancel_Possible = false;
             outputMSG_form = strMSG;
@@ -642,8 +660,8 @@ namespace TalveRel
                 ADDText(empty + strMSG);
                 strMSG = empty + strMSG;
             }
-            cardData_KIOSK = string.Empty;
             process_Security.erase_memory_string(cardData_KIOSK);
+            cardData_KIOSK = string.Empty;
             isPossible = true;
             Define_Global.isSignCancel_Possible = false;
             outputMSG_form = strMSG;

@@ -1,4 +1,3 @@
-using System.Threading;
 using Xunit;
 
 namespace TalveRel.Tests
@@ -70,6 +69,14 @@ namespace TalveRel.Tests
         }
 
         [Fact]
+        public void Kiosk_reports_a_cancel_at_the_reader()
+        {
+            Define_Global.g_IS_KIOSK = Define_Global.g_INTERNAL_SIGN = "Y";
+            Insert("cancel");
+            Assert.Equal("K083", new CreditCard(Request(60000)).GetoutputMessage());
+        }
+
+        [Fact]
         public void The_host_refusing_or_missing_gives_its_code()
         {
             Insert("chip " + LowLimit);
@@ -100,11 +107,19 @@ namespace TalveRel.Tests
             Insert("chip " + Credit);
             CreditCard form = new CreditCard(Request(60000));
             Assert.Equal("S000", form.GetoutputMessage());
-            Assert.Contains("=3012201", form.GetCCKIOSKText());
+            string held = form.GetCCKIOSKText();
+            Assert.Contains("=3012201", held);
+
+            // 승인 again while the card is held: refused, and the window goes on waiting.
+            Click(form, "승인");
+            Pump(1500);
+            Assert.False(form.IsDisposed);
+            Assert.Equal("S000", form.GetoutputMessage());
 
             Assert.Equal(0, form.CreditCard_Approval_KIOSK_INTERNAL_SIGN());
             Assert.StartsWith("00000110010010", form.GetoutputMessage());
             Assert.Equal("", form.GetCCKIOSKText());
+            Assert.Equal(new string('\0', held.Length), held);
             Assert.NotEqual("", form.incomplite_credit);
         }
 
@@ -114,9 +129,11 @@ namespace TalveRel.Tests
             Insert("chip " + Credit);
             CreditCard form = new CreditCard();
             form.SetInputMessage(Request(70000));
-            form.SetCCKIOSKText(new Process_CardReader().port1_proc_cardread(Request(70000), "1"));
+            string data = new Process_CardReader().port1_proc_cardread(Request(70000), "1");
+            form.SetCCKIOSKText(data);
             Assert.Equal(0, form.CreditCard_Approval_KIOSK());
             Assert.StartsWith("00000110010010", form.GetoutputMessage());
+            Assert.Equal(new string('\0', data.Length), data);
         }
 
         [Fact]
@@ -127,10 +144,12 @@ namespace TalveRel.Tests
             Insert("chip " + Credit);
             CreditCard form = new CreditCard(Request(60000));
             Assert.Equal("S000", form.GetoutputMessage());
-            Thread.Sleep(2500);
+            string held = form.GetCCKIOSKText();
+            Pump(2500);
             Assert.Equal("S001", form.GetoutputMessage());
             Assert.Equal(60, form.Getrc());
             Assert.Equal("", form.GetCCKIOSKText());
+            Assert.Equal(new string('\0', held.Length), held);
         }
 
         [Fact]
@@ -138,7 +157,11 @@ namespace TalveRel.Tests
         {
             Define_Global.g_IS_KIOSK = Define_Global.g_INTERNAL_SIGN = "Y";
             Insert("swipe " + Credit);
-            Assert.Equal(70, new CreditCard(Request(60000)).Getrc());
+            CreditCard form = new CreditCard(Request(60000));
+            Assert.Equal(70, form.Getrc());
+            Pump(1500);
+            Assert.True(form.IsDisposed);
+            Assert.True(Define_Global.isCardRead_Possible);
         }
 
         [Fact]

@@ -26,6 +26,8 @@ namespace TalveRel.Tests
 
         protected Customer()
         {
+            // A control touched from another thread than its window's throws, as on Windows.
+            Control.CheckForIllegalCrossThreadCalls = true;
             Define_Global.g_READER_PORT = Path.Combine(Run, "reader");
             Define_Global.g_READER_TIMEOUT = "5";
             Define_Global.g_HOST_PORT = Environment.GetEnvironmentVariable("TALVEREL_HOST_PORT") ?? "9100";
@@ -52,6 +54,16 @@ namespace TalveRel.Tests
 
         /// <summary>The approval number of a "0000" + reply result.</summary>
         protected static string ApprovalNumber(string output) => output.Substring(26, 8);
+
+        /// <summary>Runs the windows' message loop for a while, as the caller's program does.</summary>
+        protected static void Pump(int milliseconds)
+        {
+            for (int i = 0; i < milliseconds / 50; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+        }
 
         protected static void Click(Form form, string text)
         {

@@ -1,5 +1,3 @@
-using System.Threading;
-using System.Windows.Forms;
 using Xunit;
 
 namespace TalveRel.Tests
@@ -25,11 +23,7 @@ namespace TalveRel.Tests
             Insert("chip " + Credit);
             CreditCard form = new CreditCard(Request(1000));
             Assert.False(form.IsDisposed);
-            for (int i = 0; i < 40; i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(50);
-            }
+            Pump(2000);
             Assert.True(form.IsDisposed);
             Assert.True(Define_Global.isCardRead_Possible);
         }
