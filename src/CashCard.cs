@@ -43,6 +43,7 @@ namespace TalveRel
             // A 1000 ms gap between the end of approval and Close.
             timer_End.Interval = 1000;
             timer_End.Elapsed += timer_End_Elapsed;
+            timer_End.SynchronizingObject = this;
 
             // Shown first, then pushed back, minimized and hidden from the taskbar, so the
             // approval runs without taking the foreground.
@@ -91,7 +92,8 @@ namespace TalveRel
         public int Getrc() => rc_form;
 
         /// <summary>
-        /// Elapsed is raised on a thread-pool thread, because timer_End has no SynchronizingObject.
+        /// Elapsed is raised on the window's thread, because timer_End's SynchronizingObject is the
+        /// window.
         /// </summary>
         private void timer_End_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -118,11 +120,10 @@ namespace TalveRel
             Process_Security security = new Process_Security();
             Process_Message message = new Process_Message();
             string signInfo = string.Empty;
-            message.msg_K920("K920" + Define_Global.g_TERMINAL_NUMBER, 1, out signInfo);
+            rc = message.msg_K920("K920" + Define_Global.g_TERMINAL_NUMBER, 1, out signInfo);
             // The terminal key is the 16 characters after a 4-character prefix of the K920 reply.
-            // A reply shorter than 20 characters throws ArgumentOutOfRangeException before any
-            // card work starts.
-            string terminalKey = signInfo.Substring(4, 0x10);
+            // Without it the host request below fails or is refused, and that ends the approval.
+            string terminalKey = rc == 0 ? signInfo.Substring(4, 0x10) : string.Empty;
             if (Define_Global.isCardRead_Possible)
             {
                 // Cleared before the read. While the flag stays false, every later call, including
@@ -149,16 +150,22 @@ namespace TalveRel
                         ADDText("IC 카드 거래 실패");
                         outputMSG_form = rcText;
                         rc_form = rc;
-                        // This early return skips the card-data wipe, the close timer and the
-                        // eject at the end of the method.
+                        // This early return skips the card-data wipe at the end of the method;
+                        // no card has been read yet.
+                        timer_End.Start();
+                        reader.eject_serial();
                         return rc;
                     }
-                    // 0x22b8 is 8888. Unlike a negative code, it does not return: the reply is
-                    // logged as a failure, and it is still handed to the reader below.
+                    // 0x22b8 is 8888: the host refused, and its reply is the result.
                     if (rc == 0x22b8)
                     {
                         ADDText(responseMsg);
                         ADDText("IC 카드 거래 실패");
+                        outputMSG_form = responseMsg;
+                        rc_form = rc;
+                        timer_End.Start();
+                        reader.eject_serial();
+                        return rc;
                     }
                     // From here on, the host's reply replaces the original input. It is what the
                     // reader receives, and the amount is later cut from it at positions 140 to
@@ -174,6 +181,7 @@ namespace TalveRel
                         ADDText("K997");
                         ADDText("카드 리딩 실패");
                         responseMsg = "K997";
+                        rc = 0x3e5;
                     }
                     else if (cardReadData.Length >= 0x16)
                     {
@@ -190,14 +198,14 @@ namespace TalveRel
                                 ADDText("K990");
                                 ADDText("사용자 강제 종료");
                                 responseMsg = "K990";
-                                rc_form = 990;
+                                rc = 990;
                             }
                             else
                             {
                                 ADDText("K997");
                                 ADDText("카드 리딩 실패");
                                 responseMsg = "K997";
-                                rc_form = 0x3e5;
+                                rc = 0x3e5;
                             }
                         }
                         else
@@ -205,12 +213,12 @@ namespace TalveRel
                             ADDText("K997");
                             ADDText("카드 리딩 실패");
                             responseMsg = "K997";
-                            rc_form = 0x3e5;
+                            rc = 0x3e5;
                         }
                     }
                     // This second pass classifies the read again. A "0051" read therefore logs
                     // both the failure text above and the cancel text here, and ends with
-                    // responseMsg "K083" (0x53 is 83).
+                    // responseMsg "K083" and rc 83 (0x53).
                     if ((cardReadData != "") && !(cardReadData.Substring(0, 4) == "YYYY"))
                     {
                         if (cardReadData == "0051")
@@ -218,7 +226,7 @@ namespace TalveRel
                             ADDText("K083");
                             ADDText("카드 리딩 취소");
                             responseMsg = "K083";
-                            rc_form = 0x53;
+                            rc = 0x53;
                         }
                         else if (cardReadData.Length >= 0x16)
                         {
@@ -229,6 +237,7 @@ namespace TalveRel
                                 ADDText("K005");
                                 ADDText("IC 카드 제거 해주세요");
                                 responseMsg = "K005";
+                                rc = 5;
                             }
                             else if (cardReadData.Substring(5, 4) == "K990")
                             {
@@ -237,14 +246,14 @@ namespace TalveRel
                                     ADDText("K990");
                                     ADDText("사용자 강제 종료");
                                     responseMsg = "K990";
-                                    rc_form = 990;
+                                    rc = 990;
                                 }
                                 else
                                 {
                                     ADDText("K997");
                                     ADDText("카드 리딩 실패");
                                     responseMsg = "K997";
-                                    rc_form = 0x3e5;
+                                    rc = 0x3e5;
                                 }
                             }
                             else if (cardReadData.Substring(5, 4) == "K140")
@@ -328,28 +337,30 @@ namespace TalveRel
                                             ADDText("K150 : PIN 코드 오류");
                                             responseMsg = rcText;
                                         }
-                                        // This runs even when K150 failed, in which case
-                                        // responseMsg holds the K150 result text. It is sent with
-                                        // the original input, not the host reply.
-                                        rc = message.msg_010050_040050(input_proc_cashIC, responseMsg, terminalKey, out responseMsg);
-                                        rcText = function.LeftZero_return(rc);
-                                        if (rc < 0)
-                                        {
-                                            ADDText(rcText);
-                                            ADDText("IC 거래 실패");
-                                            responseMsg = rcText;
-                                        }
-                                        else if (rc == 0x22b8)
-                                        {
-                                            ADDText(responseMsg);
-                                            ADDText("IC 거래 실패");
-                                        }
                                         else
                                         {
-                                            // On success the output message is the result text
-                                            // followed by the host reply.
-                                            ADDText(rcText + responseMsg);
-                                            responseMsg = rcText + responseMsg;
+                                            // The approval is sent with the original input, not the
+                                            // host reply.
+                                            rc = message.msg_010050_040050(input_proc_cashIC, responseMsg, terminalKey, out responseMsg);
+                                            rcText = function.LeftZero_return(rc);
+                                            if (rc < 0)
+                                            {
+                                                ADDText(rcText);
+                                                ADDText("IC 거래 실패");
+                                                responseMsg = rcText;
+                                            }
+                                            else if (rc == 0x22b8)
+                                            {
+                                                ADDText(responseMsg);
+                                                ADDText("IC 거래 실패");
+                                            }
+                                            else
+                                            {
+                                                // On success the output message is the result text
+                                                // followed by the host reply.
+                                                ADDText(rcText + responseMsg);
+                                                responseMsg = rcText + responseMsg;
+                                            }
                                         }
                                     }
                                 }
@@ -398,8 +409,7 @@ namespace TalveRel
                                         input_aid = Encoding.Default.GetString(outBuffer);
                                     }
                                     rcText = function.LeftZero_return(rc);
-                                    // This branch has no else, so K150 below is still sent after a
-                                    // failed PIN entry.
+                                    // After a failed PIN entry nothing more is sent.
                                     if (rc < 0)
                                     {
                                         ADDText(rcText);
@@ -408,119 +418,125 @@ namespace TalveRel
                                         reader.init_serial();
                                         reader.eject_serial();
                                     }
-                                    rc = message.msg_K150(pProc_Cash_IC, input_aid, out responseMsg);
-                                    // Drops a 6-character header from the K150 reply. A shorter
-                                    // reply throws.
-                                    input_aid = responseMsg.Substring(6, responseMsg.Length - 6);
-                                    rcText = function.LeftZero_return(rc);
-                                    if (rc < 0)
+                                    else
                                     {
-                                        ADDText(rcText);
-                                        ADDText("K150 : PIN 코드 오류");
-                                        responseMsg = rcText;
-                                    }
-                                    // The entry count is the two digits at index 4 of the K150
-                                    // reply; for example, "02" gives 2. The loop below then needs
-                                    // 16 × count characters after the header.
-                                    string countText = responseMsg.Substring(4, 2);
-                                    int count = Convert.ToInt32(countText);
-                                    for (int j = 0; j < count; j++)
-                                    {
-                                        // Each 16-character entry is followed by an 'A' separator.
-                                        // With count 2 this builds 34 characters.
-                                        builder.Append(input_aid.Substring(j * 0x10, 0x10) + 'A');
-                                    }
-                                    byte[] input_account = Encoding.Default.GetBytes(builder.ToString());
-                                    // Covers 17 × count bytes, the builder's length, when each
-                                    // character encodes to one byte. Each 0x41 ('A') is replaced
-                                    // with byte value 30 before the call below.
-                                    for (int k = 0; k < (0x10 * count) + count; k++)
-                                    {
-                                        if (input_account[k] == 0x41)
+                                        rc = message.msg_K150(pProc_Cash_IC, input_aid, out responseMsg);
+                                        // Drops a 6-character header from the K150 reply. A shorter
+                                        // reply throws.
+                                        input_aid = responseMsg.Substring(6, responseMsg.Length - 6);
+                                        rcText = function.LeftZero_return(rc);
+                                        if (rc < 0)
                                         {
-                                            input_account[k] = 30;
+                                            ADDText(rcText);
+                                            ADDText("K150 : PIN 코드 오류");
+                                            responseMsg = rcText;
                                         }
-                                    }
-                                    rc = svkGetAccount(Convert.ToInt32(amountText.Trim()), 3, input_account, outBuffer);
-                                    rcText = function.LeftZero_return(rc);
-                                    if (rc < 0)
-                                    {
-                                        ADDText(rcText);
-                                        ADDText("계좌 정보 입력 오류");
-                                        responseMsg = rcText;
-                                    }
-                                    input_aid = Encoding.Default.GetString(outBuffer);
-                                    // The second character of the svkGetAccount output is taken as
-                                    // the AID index for K170.
-                                    string aidIndex = input_aid.Substring(1, 1);
-                                    rc = message.msg_K170(aidIndex, out responseMsg);
-                                    rcText = function.LeftZero_return(rc);
-                                    if (rc < 0)
-                                    {
-                                        ADDText(rcText);
-                                        ADDText("K170 : AID 정보 입력 오류");
-                                        responseMsg = rcText;
-                                    }
-                                    // A second PIN entry follows account selection, and its result
-                                    // is sent through K150 again before the final approval.
-                                    if ((Define_Global.g_IS_KIOSK == "Y") && (Define_Global.g_INTERNAL_SIGN == "Y"))
-                                    {
-                                        NumKeyPad pad3 = new NumKeyPad();
-                                        DialogResult result3 = pad3.ShowDialog();
-                                        if (result3 == DialogResult.OK)
+                                        // The entry count is the two digits at index 4 of the K150
+                                        // reply; for example, "02" gives 2. The loop below then needs
+                                        // 16 × count characters after the header.
+                                        string countText = responseMsg.Substring(4, 2);
+                                        int count = Convert.ToInt32(countText);
+                                        for (int j = 0; j < count; j++)
                                         {
-                                            bytes = Encoding.Default.GetBytes(pad3.password.ToString());
-                                            rc = svkGetPinKIOSK(2, bytes.Length, bytes, outBuffer);
+                                            // Each 16-character entry is followed by an 'A' separator.
+                                            // With count 2 this builds 34 characters.
+                                            builder.Append(input_aid.Substring(j * 0x10, 0x10) + 'A');
+                                        }
+                                        byte[] input_account = Encoding.Default.GetBytes(builder.ToString());
+                                        // Covers 17 × count bytes, the builder's length, when each
+                                        // character encodes to one byte. Each 0x41 ('A') is replaced
+                                        // with byte value 30 before the call below.
+                                        for (int k = 0; k < (0x10 * count) + count; k++)
+                                        {
+                                            if (input_account[k] == 0x41)
+                                            {
+                                                input_account[k] = 30;
+                                            }
+                                        }
+                                        rc = svkGetAccount(Convert.ToInt32(amountText.Trim()), 3, input_account, outBuffer);
+                                        rcText = function.LeftZero_return(rc);
+                                        if (rc < 0)
+                                        {
+                                            ADDText(rcText);
+                                            ADDText("계좌 정보 입력 오류");
+                                            responseMsg = rcText;
+                                        }
+                                        input_aid = Encoding.Default.GetString(outBuffer);
+                                        // The second character of the svkGetAccount output is taken as
+                                        // the AID index for K170.
+                                        string aidIndex = input_aid.Substring(1, 1);
+                                        rc = message.msg_K170(aidIndex, out responseMsg);
+                                        rcText = function.LeftZero_return(rc);
+                                        if (rc < 0)
+                                        {
+                                            ADDText(rcText);
+                                            ADDText("K170 : AID 정보 입력 오류");
+                                            responseMsg = rcText;
+                                        }
+                                        // A second PIN entry follows account selection, and its result
+                                        // is sent through K150 again before the final approval.
+                                        if ((Define_Global.g_IS_KIOSK == "Y") && (Define_Global.g_INTERNAL_SIGN == "Y"))
+                                        {
+                                            NumKeyPad pad3 = new NumKeyPad();
+                                            DialogResult result3 = pad3.ShowDialog();
+                                            if (result3 == DialogResult.OK)
+                                            {
+                                                bytes = Encoding.Default.GetBytes(pad3.password.ToString());
+                                                rc = svkGetPinKIOSK(2, bytes.Length, bytes, outBuffer);
+                                                input_aid = Encoding.Default.GetString(outBuffer);
+                                            }
+                                            else if (result3 == DialogResult.Cancel)
+                                            {
+                                                rc = -4;
+                                                ADDText("K990");
+                                                ADDText("사용자 강제 종료");
+                                                responseMsg = "K990";
+                                                rc_form = 4;
+                                                reader.init_serial();
+                                                reader.eject_serial();
+                                            }
+                                            else
+                                            {
+                                                rc = -4;
+                                                responseMsg = "K990";
+                                                rc_form = 4;
+                                                reader.init_serial();
+                                                reader.eject_serial();
+                                            }
+                                        }
+                                        else
+                                        {
+                                            rc = svkGetPin(Convert.ToInt32(amountText.Trim()), 2, outBuffer);
                                             input_aid = Encoding.Default.GetString(outBuffer);
                                         }
-                                        else if (result3 == DialogResult.Cancel)
+                                        rcText = function.LeftZero_return(rc);
+                                        if (rc < 0)
                                         {
-                                            rc = -4;
-                                            ADDText("K990");
-                                            ADDText("사용자 강제 종료");
-                                            responseMsg = "K990";
-                                            rc_form = 4;
+                                            ADDText(rcText);
+                                            ADDText("PIN 정보 입력 오류");
+                                            responseMsg = rcText;
                                             reader.init_serial();
                                             reader.eject_serial();
                                         }
                                         else
                                         {
-                                            rc = -4;
-                                            responseMsg = "K990";
-                                            rc_form = 4;
-                                            reader.init_serial();
-                                            reader.eject_serial();
+                                            input_aid = Encoding.Default.GetString(outBuffer);
+                                            rc = message.msg_K150(pProc_Cash_IC, input_aid, out responseMsg);
+                                            rcText = function.LeftZero_return(rc);
+                                            if (rc < 0)
+                                            {
+                                                ADDText(rcText);
+                                                ADDText("PIN 응답 오류");
+                                                responseMsg = rcText;
+                                            }
+                                            else
+                                            {
+                                                input_aid = responseMsg;
+                                                rc = message.msg_010050_040050(input_proc_cashIC, responseMsg, terminalKey, out responseMsg);
+                                                rcText = function.LeftZero_return(rc);
+                                                ADDText(responseMsg);
+                                            }
                                         }
-                                    }
-                                    else
-                                    {
-                                        rc = svkGetPin(Convert.ToInt32(amountText.Trim()), 2, outBuffer);
-                                        input_aid = Encoding.Default.GetString(outBuffer);
-                                    }
-                                    rcText = function.LeftZero_return(rc);
-                                    if (rc < 0)
-                                    {
-                                        ADDText(rcText);
-                                        ADDText("PIN 정보 입력 오류");
-                                        responseMsg = rcText;
-                                        reader.init_serial();
-                                        reader.eject_serial();
-                                    }
-                                    input_aid = Encoding.Default.GetString(outBuffer);
-                                    rc = message.msg_K150(pProc_Cash_IC, input_aid, out responseMsg);
-                                    rcText = function.LeftZero_return(rc);
-                                    if (rc < 0)
-                                    {
-                                        ADDText(rcText);
-                                        ADDText("PIN 응답 오류");
-                                        responseMsg = rcText;
-                                    }
-                                    else
-                                    {
-                                        input_aid = responseMsg;
-                                        rc = message.msg_010050_040050(input_proc_cashIC, responseMsg, terminalKey, out responseMsg);
-                                        rcText = function.LeftZero_return(rc);
-                                        ADDText(responseMsg);
                                     }
                                 }
                             }
@@ -548,7 +564,8 @@ namespace TalveRel
             }
             this.isPossible = true;
             outputMSG_form = responseMsg;
-            // Replaces any rc_form set in the branches above, so Getrc reports rc.
+            // Replaces any rc_form set in the branches above, so Getrc reports rc: the last
+            // exchange's code, or the code of the card read that ended the approval.
             rc_form = rc;
             // Starts the 1-second close delay. The card is ejected after the timer starts, on
             // every path that reaches here.

@@ -28,13 +28,19 @@ namespace TalveRel.Tests
         }
 
         [Fact]
-        public void A_wrong_PIN_is_refused_by_the_host()
+        public void The_host_refusing_or_missing_gives_its_code()
         {
             Insert("cash " + Cash3);
             KeyPin("9999");
             CashCard form = new CashCard(Request(12000));
             Assert.Equal(8888, form.Getrc());
             Assert.Contains("1007", form.GetoutputMessage());
+
+            Define_Global.isCardRead_Possible = true;
+            Define_Global.g_HOST_PORT = "1";
+            CashCard unreachable = new CashCard(Request(12000));
+            Assert.Equal(-1, unreachable.Getrc());
+            Assert.Equal("-001", unreachable.GetoutputMessage());
         }
 
         [Fact]
@@ -46,6 +52,13 @@ namespace TalveRel.Tests
             CashCard form = new CashCard(Request(12000));
             Assert.Equal(0, form.Getrc());
             Assert.StartsWith("00000110010050", form.GetoutputMessage());
+
+            Define_Global.isCardRead_Possible = true;
+            Insert("cash " + Cash4);
+            KeyOnPad("", "취소");
+            CashCard cancelled = new CashCard(Request(12000));
+            Assert.Equal(-4, cancelled.Getrc());
+            Assert.Equal("-004", cancelled.GetoutputMessage());
         }
 
         [Fact]
@@ -53,6 +66,8 @@ namespace TalveRel.Tests
         {
             Insert("cancel");
             CashCard form = new CashCard(Request(12000));
+            Assert.Equal(83, form.Getrc());
+            Assert.Equal("K083", form.GetoutputMessage());
             object sender = null;
             form.FormSendEvent += o => sender = o;
             Click(form, "취소");

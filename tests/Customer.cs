@@ -71,10 +71,10 @@ namespace TalveRel.Tests
         }
 
         /// <summary>
-        /// Keys digits and 확인 on the NumKeyPad that the window under test is about to open, as a
-        /// customer at the kiosk screen does.
+        /// Keys digits and 확인 (or 취소) on the NumKeyPad that the window under test is about to
+        /// open, as a customer at the kiosk screen does.
         /// </summary>
-        protected static void KeyOnPad(string digits)
+        protected static void KeyOnPad(string digits, string close = "확인")
         {
             new Thread(() =>
             {
@@ -89,7 +89,7 @@ namespace TalveRel.Tests
                             {
                                 Click(pad, digit.ToString());
                             }
-                            Click(pad, "확인");
+                            Click(pad, close);
                         }));
                         return;
                     }

@@ -26,6 +26,12 @@ namespace TalveRel.Tests
             Pump(2000);
             Assert.True(form.IsDisposed);
             Assert.True(Define_Global.isCardRead_Possible);
+
+            Insert("cash " + Cash3);
+            KeyPin("1357");
+            CashCard cash = new CashCard(Request(12000));
+            Pump(2000);
+            Assert.True(cash.IsDisposed);
         }
 
         [Fact]
