@@ -57,7 +57,8 @@ namespace TalveRel
 
             command_string = "" + command;
 
-            byte[] command_byte = Tobytes(command_string);
+            // The command takes at least 6 bytes, its code at byte 5.
+            byte[] command_byte = Tobytes(command_string.PadRight(6, '\0'));
             command_byte[5] = code;
 
             Common_Function cf = new Common_Function();
@@ -103,7 +104,7 @@ namespace TalveRel
         }
         static public int HiByte(ushort x)
         {
-            return ((x >> 0x10) & 0x0000ffff);
+            return ((x >> 8) & 0x00ff);
         }
 
 
