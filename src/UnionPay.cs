@@ -163,46 +163,50 @@ namespace TalveRel
                             string Screen_String_temp2 = string.Empty;
                             string Screen_String_field = string.Empty;
 
-                            int fid = 0;
-                            int tid = 0;
-                            //UO1
-                            fid = Screen_String.IndexOf("\u001C", 0);
-                            Screen_String_field = Screen_String.Substring(1, fid - 1);
-                            tid = Screen_String.IndexOf("\u001C", (fid + 1));
-                            Screen_String_field = Screen_String.Substring(fid + 1, tid - 1 - fid);
-                            //UO3
-                            fid = Screen_String.IndexOf("\u001C", (tid + 1));
-                            Screen_String_cardReaderStyle = Screen_String.Substring(tid + 1, fid - 1 - tid);
-
-                            //UO4
-                            tid = Screen_String.IndexOf("\u001C", (fid + 1));
-                            Screen_String_field = Screen_String.Substring(fid + 1, tid - 1 - fid);
-                            //U05
-                            fid = Screen_String.IndexOf("\u001C", (tid + 1));
-                            Screen_String_field = Screen_String.Substring(tid + 1, fid - 1 - tid);
-                            //UO6
-                            tid = Screen_String.IndexOf("\u001C", (fid + 1));
-                            Screen_String_field = Screen_String.Substring(fid + 1, tid - 1 - fid);
-                            //U07
-                            fid = Screen_String.IndexOf("\u001C", (tid + 1));
-                            Screen_String_field = Screen_String.Substring(tid + 1, fid - 1 - tid);
-                            //FallBack Flag
-                            tid = Screen_String.IndexOf("\u001C", (fid + 1));
-                            Screen_String_temp2 = Screen_String.Substring(fid + 1, tid - 1 - fid);
-
-
-
-
-                            //Fall-Back check
-                            if (Screen_String_cardReaderStyle == "M")
+                            // A short answer (0051, K998, 0041) has no fields to parse.
+                            if (Screen_String.Length > 22)
                             {
-                                if (Screen_String_temp2.Substring(0,1) == "2" || Screen_String_temp2.Substring(0,1) == "6")
-                                {
+                                int fid = 0;
+                                int tid = 0;
+                                //UO1
+                                fid = Screen_String.IndexOf("\u001C", 0);
+                                Screen_String_field = Screen_String.Substring(1, fid - 1);
+                                tid = Screen_String.IndexOf("\u001C", (fid + 1));
+                                Screen_String_field = Screen_String.Substring(fid + 1, tid - 1 - fid);
+                                //UO3
+                                fid = Screen_String.IndexOf("\u001C", (tid + 1));
+                                Screen_String_cardReaderStyle = Screen_String.Substring(tid + 1, fid - 1 - tid);
 
-                                    Process_Security.erase_memory_string(Screen_String);
-                                    Process_Security.erase_memory_string(cardInputMSG2_KIOSK);
-                                    security_pin_rc = 70;
-                                    return security_pin_rc;
+                                //UO4
+                                tid = Screen_String.IndexOf("\u001C", (fid + 1));
+                                Screen_String_field = Screen_String.Substring(fid + 1, tid - 1 - fid);
+                                //U05
+                                fid = Screen_String.IndexOf("\u001C", (tid + 1));
+                                Screen_String_field = Screen_String.Substring(tid + 1, fid - 1 - tid);
+                                //UO6
+                                tid = Screen_String.IndexOf("\u001C", (fid + 1));
+                                Screen_String_field = Screen_String.Substring(fid + 1, tid - 1 - fid);
+                                //U07
+                                fid = Screen_String.IndexOf("\u001C", (tid + 1));
+                                Screen_String_field = Screen_String.Substring(tid + 1, fid - 1 - tid);
+                                //FallBack Flag
+                                tid = Screen_String.IndexOf("\u001C", (fid + 1));
+                                Screen_String_temp2 = Screen_String.Substring(fid + 1, tid - 1 - fid);
+
+
+
+
+                                //Fall-Back check
+                                if (Screen_String_cardReaderStyle == "M")
+                                {
+                                    if (Screen_String_temp2.Substring(0,1) == "2" || Screen_String_temp2.Substring(0,1) == "6")
+                                    {
+
+                                        Process_Security.erase_memory_string(Screen_String);
+                                        Process_Security.erase_memory_string(cardInputMSG2_KIOSK);
+                                        security_pin_rc = 70;
+                                        return security_pin_rc;
+                                    }
                                 }
                             }
 
@@ -268,9 +272,10 @@ namespace TalveRel
                                 security_pin_rc = svkGetPin(Convert.ToInt32(original_approval_date1.Trim()), 1, rawData);
                 
 
-                                // On PIN failure the reader is re-initialised and the card ejected
-                                // before returning, so the next attempt starts with no card
-                                // inside.
+                                // On PIN failure its code is reported, and the reader is
+                                // re-initialised and the card ejected before returning, so the next
+                                // attempt starts with no card inside.
+                                Screen_String_temp = Common_Function.LeftZero_return(security_pin_rc);
                                 if (security_pin_rc < 0)
                                 {
                                     ADDText(Screen_String_temp);
@@ -336,7 +341,7 @@ namespace TalveRel
                                     // Mode "4" reads the magnetic stripe.
                                     Screen_String = Process_CardReader.port1_proc_cardread(original_approval_date, "4");
 
-                                    if (Screen_String.Substring(10, 4) == "0000")
+                                    if (Screen_String.Length > 22 && Screen_String.Substring(10, 4) == "0000")
                                     {
                                         // On a good swipe the card data is kept for the signature
                                         // step and the method returns at once. outputMSG_form is
@@ -446,6 +451,7 @@ namespace TalveRel
                                         security_pin_rc = svkGetPin(Convert.ToInt32(original_approval_date1.Trim()), 1, rawData);
 
 
+                                        Screen_String_temp = Common_Function.LeftZero_return(security_pin_rc);
                                         if (security_pin_rc < 0)
                                         {
                                             ADDText(Screen_String_temp);
@@ -625,8 +631,8 @@ namespace TalveRel
 
                 // The stored card data is dropped after one approval, so a retry needs
                 // SetCCKIOSKText again.
-                cardData_KIOSK = string.Empty;
                 Process_Security.erase_memory_string(cardData_KIOSK);
+                cardData_KIOSK = string.Empty;
 
                 isPossible = true;
 
@@ -684,8 +690,8 @@ namespace TalveRel
 
             // Same clean-up as the PIN step: stored card data is dropped and sign-cancel is
             // disabled.
-            cardData_KIOSK = string.Empty;
             Process_Security.erase_memory_string(cardData_KIOSK);
+            cardData_KIOSK = string.Empty;
 
             isPossible = true;
 

@@ -9,6 +9,7 @@ read at each request, with the card number of a row of cards.txt:
   chip NUMBER       the chip is read (style I)
   swipe NUMBER      the card is swiped (style M): a stripe card, or a chip card swiped
   fallback NUMBER   a chip read answers K004, the stripe read (mode 4) then succeeds
+  fallback cancel   a chip read answers K004, the customer cancels the stripe read: "0051"
   cash NUMBER       a cash IC card (K140, its type from cards.txt)
   cancel            the customer cancels at the reader: "0051"
   error CODE        the reader answers with CODE (e.g. K001) as its result
@@ -62,6 +63,8 @@ def answer(request):
     if how == 'cancel':
         return '0051'
     mode, data = request[4:5], request[5:].split(FS)[1]
+    if (how, number, mode) == ('fallback', 'cancel', '4'):
+        return '0051'
     card = cards.get(number)
     if code == 'K140':
         if how != 'cash' or not card or card[0] != 'cash':

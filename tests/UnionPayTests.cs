@@ -27,7 +27,21 @@ namespace TalveRel.Tests
             UnionPay none = new UnionPay();
             none.SetInputMessage(Request(8000));
             Assert.True(none.Unionpay_Approval(Request(8000)) < 0);
-            Assert.Equal("", none.GetoutputMessage());
+            Assert.Equal("-001", none.GetoutputMessage());
+        }
+
+        [Fact]
+        public void Kiosk_reader_answers_without_a_card_approve_nothing()
+        {
+            Define_Global.g_IS_KIOSK = Define_Global.g_INTERNAL_SIGN = "Y";
+            Insert("cancel");
+            UnionPay cancelled = new UnionPay(Request(60000));
+            Assert.Equal("", cancelled.GetoutputMessage());
+            Assert.Equal("", cancelled.incomplite_credit);
+
+            Define_Global.isCardRead_Possible = true;
+            Insert("fallback cancel");
+            Assert.Equal("K997", new UnionPay(Request(60000)).GetoutputMessage());
         }
 
         [Fact]
@@ -50,10 +64,12 @@ namespace TalveRel.Tests
             Insert("chip " + UnionPayCard);
             UnionPay form = new UnionPay();
             form.SetInputMessage(Request(9000));
-            form.SetCCKIOSKText(new Process_CardReader().port1_proc_cardread(Request(9000), "1"));
+            string data = new Process_CardReader().port1_proc_cardread(Request(9000), "1");
+            form.SetCCKIOSKText(data);
             KeyOnPad("4321");
             Assert.Equal(0, form.Unionpay_Approval_KIOSK());
             Assert.StartsWith("00000110010017", form.GetoutputMessage());
+            Assert.Equal(new string('\0', data.Length), data);
         }
     }
 }
