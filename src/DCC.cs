@@ -96,6 +96,7 @@ namespace TalveRel
 
             timer_End.Interval = 1000;  // 1초
             timer_End.Elapsed += new System.Timers.ElapsedEventHandler(timer_End_Elapsed);
+            timer_End.SynchronizingObject = this;  // 창의 스레드에서 닫는다
 
 
             this.Show();
@@ -435,7 +436,7 @@ namespace TalveRel
 
                             Card_Out_Msg = cr.port1_proc_cardread(TXN_Kind_ICCard, "4");
 
-                            if (Card_Out_Msg.Substring(10, 4) == "0000")  // 리딩 성공
+                            if (Card_Out_Msg.Length > 25 && Card_Out_Msg.Substring(10, 4) == "0000")  // 리딩 성공
                             {
                                 if (Card_Out_Msg.Substring(5, 4) == "K990")
                                 {
@@ -480,9 +481,11 @@ namespace TalveRel
                             }
                             else
                             {
-                                ADDText(Card_Out_Msg.Substring(10, 4));
+                                // 짧은 응답(0051, K998, 0041)은 그 자체가 코드
+                                string MS_Code = Card_Out_Msg.Length > 25 ? Card_Out_Msg.Substring(10, 4) : Card_Out_Msg;
+                                ADDText(MS_Code);
                                 ADDText("MS 카드 리딩 실패");
-                                outputMsg = Card_Out_Msg.Substring(10, 4);
+                                outputMsg = MS_Code;
                             }
 
 

@@ -21,6 +21,10 @@ namespace TalveRel.Tests
             DCC form = new DCC(Request(1000, dcc: true));
             Assert.Equal(0, form.Getrc());
             Assert.StartsWith("00000210020040", form.GetoutputMessage());
+
+            Define_Global.isCardRead_Possible = true;
+            Insert("fallback cancel");
+            Assert.Equal("0051", new DCC(Request(1000, dcc: true)).GetoutputMessage());
         }
 
         [Fact]

@@ -30,8 +30,12 @@ namespace TalveRel.Tests
             Insert("cash " + Cash3);
             KeyPin("1357");
             CashCard cash = new CashCard(Request(12000));
+            Define_Global.isCardRead_Possible = true;
+            Insert("chip " + Foreign);
+            DCC dcc = new DCC(Request(1000, dcc: true));
             Pump(2000);
             Assert.True(cash.IsDisposed);
+            Assert.True(dcc.IsDisposed);
         }
 
         [Fact]
