@@ -136,10 +136,8 @@ namespace TalveRel
             // and the amount at 34 to 45 (12 characters).
             textBox_Amount.Text = inputmsg.Substring(34, 12);
             textBox_Month.Text = inputmsg.Substring(32, 2);
-            int num = 0;
             InputMSG_form = inputmsg;
-            num = CreditCard_Approval();
-            rc_form = num;
+            rc_form = CreditCard_Approval();
         }
 
         private void CreditCard_Paint(object sender, PaintEventArgs e)
@@ -222,9 +220,7 @@ namespace TalveRel
 
         private void button_OK_Click(object sender, EventArgs e)
         {
-            int num = -1;
-            num = CreditCard_Approval();
-            rc_form = num;
+            rc_form = CreditCard_Approval();
         }
 
         public string GetoutputMessage()
@@ -275,12 +271,12 @@ namespace TalveRel
         /// </summary>
         public int CreditCard_Approval()
         {
-            string text = InputMSG_form;
+            string inputMsg = InputMSG_form;
             string strMSG = string.Empty;
-            string empty = string.Empty;
-            string empty2 = string.Empty;
-            bool flag = false;
-            int num = 0;
+            string cardReadData = string.Empty;
+            string rcText = string.Empty;
+            bool isExternal = false;
+            int rc = 0;
             Common_Function common_Function = new Common_Function();
             Process_CardReader process_CardReader = new Process_CardReader();
             Process_Security process_Security = new Process_Security();
@@ -293,77 +289,76 @@ namespace TalveRel
             {
                 // Cleared before reading, so a click on OK while the reader is busy gets K082.
                 Define_Global.isCardRead_Possible = false;
-                if (text.Length >= 102)
+                if (inputMsg.Length >= 102)
                 {
                     log.write_file_string(1, "IC카드리딩시작");
-                    string text2 = text;
-                    string value = text2.Substring(34, 12);
+                    string amount = inputMsg.Substring(34, 12);
                     // The signature path is taken only at kiosks with internal signing and an
                     // amount above 50000. For example, "000000050001" gives 50001. The
                     // 12-character amount must be digits that fit in an int, or Convert.ToInt32
                     // throws.
-                    if (Define_Global.g_IS_KIOSK == "Y" && Define_Global.g_INTERNAL_SIGN == "Y" && Convert.ToInt32(value) > 50000)
+                    if (Define_Global.g_IS_KIOSK == "Y" && Define_Global.g_INTERNAL_SIGN == "Y" && Convert.ToInt32(amount) > 50000)
                     {
                         // A non-empty cardData_KIOSK means a card is already held waiting for a
-                        // signature, so no read happens. empty then stays empty and the method
-                        // ends in the K997 branch below.
+                        // signature, so no read happens. cardReadData then stays empty and the
+                        // method ends in the K997 branch below.
                         if (cardData_KIOSK.Length <= 0)
                         {
                             ADDText("K081");
                             ADDText("IC 카드 리딩 시작");
                             log.write_file_string(1, "IC카드리딩시작");
                             Define_Global.isSignCancel_Possible = true;
-                            empty = process_CardReader.port1_proc_cardread(text2, "1");
+                            cardReadData = process_CardReader.port1_proc_cardread(inputMsg, "1");
                             // A card read reply is split on 0x1C separators, starting after its
-                            // first character. Only the third field (text3) and the eighth field
-                            // (text4) are kept. A short answer (0051, K998, 0041) has no fields
-                            // and is reported by the checks below.
-                            if (empty.Length > 22)
+                            // first character. Only the third field (cardReaderStyle) and the eighth
+                            // field (serviceCode) are kept. A short answer (0051, K998, 0041) has no
+                            // fields and is reported by the checks below.
+                            if (cardReadData.Length > 22)
                             {
-                                int num2 = empty.IndexOf('\u001c', 0);
-                                empty.Substring(1, num2 - 1);
-                                int num3 = empty.IndexOf('\u001c', num2 + 1);
-                                empty.Substring(num2 + 1, num3 - 1 - num2);
-                                int num4 = empty.IndexOf('\u001c', num3 + 1);
-                                string text3 = empty.Substring(num3 + 1, num4 - 1 - num3);
-                                int num5 = empty.IndexOf('\u001c', num4 + 1);
-                                empty.Substring(num4 + 1, num5 - 1 - num4);
-                                int num6 = empty.IndexOf('\u001c', num5 + 1);
-                                empty.Substring(num5 + 1, num6 - 1 - num5);
-                                int num7 = empty.IndexOf('\u001c', num6 + 1);
-                                empty.Substring(num6 + 1, num7 - 1 - num6);
-                                int num8 = empty.IndexOf('\u001c', num7 + 1);
-                                empty.Substring(num7 + 1, num8 - 1 - num7);
-                                int num9 = empty.IndexOf('\u001c', num8 + 1);
-                                string text4 = empty.Substring(num8 + 1, num9 - 1 - num8);
+                                int fs1 = cardReadData.IndexOf('\u001c', 0);
+                                cardReadData.Substring(1, fs1 - 1);
+                                int fs2 = cardReadData.IndexOf('\u001c', fs1 + 1);
+                                cardReadData.Substring(fs1 + 1, fs2 - 1 - fs1);
+                                int fs3 = cardReadData.IndexOf('\u001c', fs2 + 1);
+                                string cardReaderStyle = cardReadData.Substring(fs2 + 1, fs3 - 1 - fs2);
+                                int fs4 = cardReadData.IndexOf('\u001c', fs3 + 1);
+                                cardReadData.Substring(fs3 + 1, fs4 - 1 - fs3);
+                                int fs5 = cardReadData.IndexOf('\u001c', fs4 + 1);
+                                cardReadData.Substring(fs4 + 1, fs5 - 1 - fs4);
+                                int fs6 = cardReadData.IndexOf('\u001c', fs5 + 1);
+                                cardReadData.Substring(fs5 + 1, fs6 - 1 - fs5);
+                                int fs7 = cardReadData.IndexOf('\u001c', fs6 + 1);
+                                cardReadData.Substring(fs6 + 1, fs7 - 1 - fs6);
+                                int fs8 = cardReadData.IndexOf('\u001c', fs7 + 1);
+                                string serviceCode = cardReadData.Substring(fs7 + 1, fs8 - 1 - fs7);
                                 // This return skips the shared tail at the end of the method:
                                 // outputMSG_form is not updated and the caller stores 70 as rc.
                                 // timer_End re-enables reading and closes the form.
-                                if (text3 == "M" && (text4.Substring(0, 1) == "2" || text4.Substring(0, 1) == "6"))
+                                if (cardReaderStyle == "M" && (serviceCode.Substring(0, 1) == "2" || serviceCode.Substring(0, 1) == "6"))
                                 {
-                                    process_Security.erase_memory_string(empty);
+                                    process_Security.erase_memory_string(cardReadData);
                                     process_Security.erase_memory_string(cardData_KIOSK);
-                                    num = 70;
+                                    rc = 70;
                                     timer_End.Start();
                                     return 70;
                                 }
                             }
                             // The reader reply carries its result code at positions 10 to 13, and
                             // "0000" means the card was read. The reply is kept in cardData_KIOSK
-                            // until the signature arrives. Setting flag skips the normal approval
-                            // below and keeps timer_End from closing the form, while timer_Sign
-                            // starts the signature countdown.
-                            if (empty.Length > 22 && empty.Substring(10, 4) == "0000")
+                            // until the signature arrives. Setting isExternal skips the normal
+                            // approval below and keeps timer_End from closing the form, while
+                            // timer_Sign starts the signature countdown.
+                            if (cardReadData.Length > 22 && cardReadData.Substring(10, 4) == "0000")
                             {
-                                cardData_KIOSK = empty;
-                                empty = string.Empty;
-                                process_Security.erase_memory_string(empty);
+                                cardData_KIOSK = cardReadData;
+                                cardReadData = string.Empty;
+                                process_Security.erase_memory_string(cardReadData);
                                 ADDText("S000");
                                 ADDText("외부 서명 입력 : " + Define_Global.g_SIGN_TIMEOUT_FLAG + " 초");
                                 outputMSG_form = "S000";
                                 strMSG = "S000";
                                 Define_Global.isSignCancel_Possible = true;
-                                flag = true;
+                                isExternal = true;
                                 timer_Sign.Start();
                             }
                         }
@@ -372,19 +367,19 @@ namespace TalveRel
                     {
                         ADDText("K081");
                         ADDText("IC 카드 리딩 시작");
-                        empty = process_CardReader.port1_proc_cardread(text2, "1");
+                        cardReadData = process_CardReader.port1_proc_cardread(inputMsg, "1");
                     }
-                    // When flag is set, the card is waiting for a signature, so approval is
+                    // When isExternal is set, the card is waiting for a signature, so approval is
                     // deferred to CreditCard_Approval_KIOSK_INTERNAL_SIGN.
-                    if (empty.Length > 22 && !flag)
+                    if (cardReadData.Length > 22 && !isExternal)
                     {
                         // The reader reply holds a command code at positions 5 to 8 and the result
                         // at 10 to 13. It must be longer than 22 characters to be parsed here.
-                        if (empty.Substring(10, 4) == "0000")
+                        if (cardReadData.Substring(10, 4) == "0000")
                         {
-                            if (empty.Substring(5, 4) == "K990")
+                            if (cardReadData.Substring(5, 4) == "K990")
                             {
-                                if (empty.Substring(10, 4) == "0000")
+                                if (cardReadData.Substring(10, 4) == "0000")
                                 {
                                     ADDText("K990");
                                     ADDText("사용자 강제 종료");
@@ -392,8 +387,8 @@ namespace TalveRel
                                 }
                                 else
                                 {
-                                    ADDText(message(empty.Substring(10, 4)));
-                                    strMSG = empty.Substring(10, 4);
+                                    ADDText(message(cardReadData.Substring(10, 4)));
+                                    strMSG = cardReadData.Substring(10, 4);
                                 }
                             }
                             else
@@ -401,14 +396,14 @@ namespace TalveRel
                                 // A negative return is an error code. 8888 shows strMSG unchanged.
                                 // Any other value is shown with the LeftZero_return form of the
                                 // code placed in front of strMSG.
-                                num = process_Message.msg_010010_040010(text, empty, out strMSG);
-                                empty2 = common_Function.LeftZero_return(num);
-                                if (num < 0)
+                                rc = process_Message.msg_010010_040010(inputMsg, cardReadData, out strMSG);
+                                rcText = common_Function.LeftZero_return(rc);
+                                if (rc < 0)
                                 {
-                                    ADDText(empty2);
-                                    strMSG = empty2;
+                                    ADDText(rcText);
+                                    strMSG = rcText;
                                 }
-                                else if (num == 8888)
+                                else if (rc == 8888)
                                 {
                                     ADDText(strMSG);
                                 }
@@ -418,32 +413,32 @@ namespace TalveRel
                                     // The pending record is kept so that incomplite_data can send
                                     // it later through msg_042099.
                                     incomplite_credit = process_Message.incomplit_proc;
-                                    ADDText(empty2 + strMSG);
-                                    strMSG = empty2 + strMSG;
+                                    ADDText(rcText + strMSG);
+                                    strMSG = rcText + strMSG;
                                 }
                             }
                         }
-                        else if (empty.Substring(10, 4) == "K004")
+                        else if (cardReadData.Substring(10, 4) == "K004")
                         {
                             Define_Global.isCardRead_Possible = false;
                             log.write_file_string(1, "MS카드리딩시작(FALL-BACK)");
-                            if (Define_Global.g_IS_KIOSK == "Y" && Define_Global.g_INTERNAL_SIGN == "Y" && Convert.ToInt32(value) > 50000)
+                            if (Define_Global.g_IS_KIOSK == "Y" && Define_Global.g_INTERNAL_SIGN == "Y" && Convert.ToInt32(amount) > 50000)
                             {
                                 if (cardData_KIOSK.Length <= 0)
                                 {
                                     ADDText("K004");
                                     ADDText("MS 카드 리딩 시작");
                                     log.write_file_string(1, "MS카드리딩시작(FALL-BACK)");
-                                    empty = process_CardReader.port1_proc_cardread(text2, "4");
-                                    if (empty.Length > 22 && empty.Substring(10, 4) == "0000")
+                                    cardReadData = process_CardReader.port1_proc_cardread(inputMsg, "4");
+                                    if (cardReadData.Length > 22 && cardReadData.Substring(10, 4) == "0000")
                                     {
-                                        cardData_KIOSK = empty;
-                                        empty = string.Empty;
-                                        process_Security.erase_memory_string(empty);
+                                        cardData_KIOSK = cardReadData;
+                                        cardReadData = string.Empty;
+                                        process_Security.erase_memory_string(cardReadData);
                                         ADDText("S000");
                                         ADDText("외부 서명 입력 대기 ( 30 초 )");
                                         Define_Global.isSignCancel_Possible = true;
-                                        flag = true;
+                                        isExternal = true;
                                         timer_Sign.Start();
                                         outputMSG_form = "S000";
                                         // Returning here leaves isCardRead_Possible false on
@@ -457,15 +452,15 @@ namespace TalveRel
                             {
                                 ADDText("K004");
                                 ADDText("MS 카드 리딩 시작");
-                                empty = process_CardReader.port1_proc_cardread(text2, "4");
+                                cardReadData = process_CardReader.port1_proc_cardread(inputMsg, "4");
                             }
-                            if (empty.Length > 22 && !flag)
+                            if (cardReadData.Length > 22 && !isExternal)
                             {
-                                if (empty.Substring(10, 4) == "0000")
+                                if (cardReadData.Substring(10, 4) == "0000")
                                 {
-                                    if (empty.Substring(5, 4) == "K990")
+                                    if (cardReadData.Substring(5, 4) == "K990")
                                     {
-                                        if (empty.Substring(10, 4) == "0000")
+                                        if (cardReadData.Substring(10, 4) == "0000")
                                         {
                                             ADDText("K990");
                                             ADDText("사용자 강제 종료");
@@ -473,20 +468,20 @@ namespace TalveRel
                                         }
                                         else
                                         {
-                                            ADDText(message(empty.Substring(10, 4)));
-                                            strMSG = empty.Substring(10, 4);
+                                            ADDText(message(cardReadData.Substring(10, 4)));
+                                            strMSG = cardReadData.Substring(10, 4);
                                         }
                                     }
                                     else
                                     {
-                                        num = process_Message.msg_010010_040010(text, empty, out strMSG);
-                                        empty2 = common_Function.LeftZero_return(num);
-                                        if (num < 0)
+                                        rc = process_Message.msg_010010_040010(inputMsg, cardReadData, out strMSG);
+                                        rcText = common_Function.LeftZero_return(rc);
+                                        if (rc < 0)
                                         {
-                                            ADDText(empty2);
-                                            strMSG = empty2;
+                                            ADDText(rcText);
+                                            strMSG = rcText;
                                         }
-                                        else if (num == 8888)
+                                        else if (rc == 8888)
                                         {
                                             ADDText(strMSG);
                                         }
@@ -494,57 +489,57 @@ namespace TalveRel
                                         {
                                             _ = strMSG.Substring(18, 4) == "0000";
                                             incomplite_credit = process_Message.incomplit_proc;
-                                            ADDText(empty2 + strMSG);
-                                            strMSG = empty2 + strMSG;
+                                            ADDText(rcText + strMSG);
+                                            strMSG = rcText + strMSG;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    ADDText(empty.Substring(10, 4));
-                                    strMSG = empty.Substring(10, 4);
+                                    ADDText(cardReadData.Substring(10, 4));
+                                    strMSG = cardReadData.Substring(10, 4);
                                 }
                             }
-                            else if (!flag)
+                            else if (!isExternal)
                             {
                                 ADDText("K997");
                                 strMSG = "K997";
                             }
                         }
-                        else if (empty.Substring(10, 4) == "YYYY")
+                        else if (cardReadData.Substring(10, 4) == "YYYY")
                         {
                             ADDText("K999");
                             strMSG = "K999";
                         }
                         else
                         {
-                            ADDText(message(empty.Substring(10, 4)));
-                            strMSG = empty.Substring(10, 4);
+                            ADDText(message(cardReadData.Substring(10, 4)));
+                            strMSG = cardReadData.Substring(10, 4);
                         }
                     }
-                    else if (empty == "0041")
+                    else if (cardReadData == "0041")
                     {
                         ADDText("0041");
                         strMSG = "0041";
                     }
-                    else if (empty == "0033")
+                    else if (cardReadData == "0033")
                     {
                         ADDText("0034");
                         strMSG = "0034";
                     }
-                    else if (empty == "0051")
+                    else if (cardReadData == "0051")
                     {
                         ADDText("K083");
                         ADDText("카드 리딩 취소");
                         strMSG = "K083";
                     }
-                    else if (empty == "K998")
+                    else if (cardReadData == "K998")
                     {
                         ADDText("K998");
                         ADDText("카드 입력 대기 시간 초과");
                         strMSG = "K998";
                     }
-                    else if (!flag)
+                    else if (!isExternal)
                     {
                         ADDText("K997");
                         ADDText("카드 리딩 실패");
@@ -566,24 +561,24 @@ namespace TalveRel
                 // A card held on this window for its signature keeps the window and its result.
                 if (cardData_KIOSK.Length > 0)
                 {
-                    return num;
+                    return rc;
                 }
             }
             // Shared tail: erase the reply, then publish the message and return code for Getrc and
             // GetoutputMessage.
             isPossible = true;
             log.write_file_string(1, "데이타 삭제 시작[CARD DATA]");
-            process_Security.erase_memory_string(empty);
+            process_Security.erase_memory_string(cardReadData);
             log.write_file_string(1, "데이타 삭제 완료[CARD DATA]");
             outputMSG_form = strMSG;
-            rc_form = num;
+            rc_form = rc;
             // timer_End closes the form one second after a finished transaction. It is left
             // stopped while a signature is pending, so the form stays open for it.
-            if (!flag)
+            if (!isExternal)
             {
                 timer_End.Start();
             }
-            return num;
+            return rc;
         }
 
         /// <summary>
@@ -592,21 +587,20 @@ namespace TalveRel
         /// </summary>
         public int CreditCard_Approval_KIOSK()
         {
-            string text = InputMSG_form;
             string strMSG = string.Empty;
-            string empty = string.Empty;
-            int num = 0;
+            string rcText = string.Empty;
+            int rc = 0;
             Common_Function common_Function = new Common_Function();
             Process_Security process_Security = new Process_Security();
             Process_Message process_Message = new Process_Message();
-            num = process_Message.msg_010010_040010(text, cardData_KIOSK, out strMSG);
-            empty = common_Function.LeftZero_return(num);
-            if (num < 0)
+            rc = process_Message.msg_010010_040010(InputMSG_form, cardData_KIOSK, out strMSG);
+            rcText = common_Function.LeftZero_return(rc);
+            if (rc < 0)
             {
-                ADDText(empty);
-                strMSG = empty;
+                ADDText(rcText);
+                strMSG = rcText;
             }
-            else if (num == 8888)
+            else if (rc == 8888)
             {
                 ADDText(strMSG);
             }
@@ -614,16 +608,16 @@ namespace TalveRel
             {
                 _ = strMSG.Substring(18, 4) == "0000";
                 incomplite_credit = process_Message.incomplit_proc;
-                ADDText(empty + strMSG);
-                strMSG = empty + strMSG;
+                ADDText(rcText + strMSG);
+                strMSG = rcText + strMSG;
             }
             process_Security.erase_memory_string(cardData_KIOSK);
             cardData_KIOSK = string.Empty;
             isPossible = true;
             Define_Global.isSignCancel_Possible = false;
             outputMSG_form = strMSG;
-            rc_form = num;
-            return num;
+            rc_form = rc;
+            return rc;
         }
 
         /// <summary>
@@ -632,24 +626,23 @@ namespace TalveRel
         /// </summary>
         public int CreditCard_Approval_KIOSK_INTERNAL_SIGN()
         {
-            string text = InputMSG_form;
             string strMSG = string.Empty;
-            string empty = string.Empty;
-            int num = 0;
+            string rcText = string.Empty;
+            int rc = 0;
             Common_Function common_Function = new Common_Function();
             Process_Security process_Security = new Process_Security();
             Process_Message process_Message = new Process_Message();
             timer_Sign.Stop();
             ADDText("S100");
             ADDText("외부 서명 입력 완료");
-            num = process_Message.msg_010010_040010(text, cardData_KIOSK, out strMSG);
-            empty = common_Function.LeftZero_return(num);
-            if (num < 0)
+            rc = process_Message.msg_010010_040010(InputMSG_form, cardData_KIOSK, out strMSG);
+            rcText = common_Function.LeftZero_return(rc);
+            if (rc < 0)
             {
-                ADDText(empty);
-                strMSG = empty;
+                ADDText(rcText);
+                strMSG = rcText;
             }
-            else if (num == 8888)
+            else if (rc == 8888)
             {
                 ADDText(strMSG);
             }
@@ -657,17 +650,17 @@ namespace TalveRel
             {
                 _ = strMSG.Substring(18, 4) == "0000";
                 incomplite_credit = process_Message.incomplit_proc;
-                ADDText(empty + strMSG);
-                strMSG = empty + strMSG;
+                ADDText(rcText + strMSG);
+                strMSG = rcText + strMSG;
             }
             process_Security.erase_memory_string(cardData_KIOSK);
             cardData_KIOSK = string.Empty;
             isPossible = true;
             Define_Global.isSignCancel_Possible = false;
             outputMSG_form = strMSG;
-            rc_form = num;
+            rc_form = rc;
             timer_End.Start();
-            return num;
+            return rc;
         }
 
         /// <summary>
@@ -675,13 +668,13 @@ namespace TalveRel
         /// </summary>
         public int incomplite_data()
         {
-            int num = 0;
+            int rc = 0;
             Process_Message process_Message = new Process_Message();
             if (incomplite_credit != "")
             {
-                num = process_Message.msg_042099(incomplite_credit);
+                rc = process_Message.msg_042099(incomplite_credit);
             }
-            return num;
+            return rc;
         }
 
         /// <summary>
