@@ -111,8 +111,6 @@ namespace TalveRel
             bool isExternal = false;
 
 
-            ref string cardInputMSG2_KIOSK = ref cardData_KIOSK;
-
             int security_pin_rc = 0;
 
             byte[] rawData = new byte[3073];
@@ -140,12 +138,10 @@ namespace TalveRel
                         log.write_file_string(1, "IC카드리딩시작");
                     }
 
-                    string original_approval_date = inputmsg2;
-
                     /* K-KIOSK 여부 확인 */
                     if (Define_Global.g_IS_KIOSK == "Y" && Define_Global.g_INTERNAL_SIGN == "Y")
                     {
-                        if (cardInputMSG2_KIOSK.Length <= 0)
+                        if (cardData_KIOSK.Length <= 0)
                         {
                             ADDText("K081");
                             ADDText("IC 카드 리딩 시작");
@@ -157,10 +153,10 @@ namespace TalveRel
                             Define_Global.isSignCancel_Possible = true;
                             // Mode "1" asks the reader for the chip; mode "4" is used below for
                             // the magnetic-stripe fallback.
-                            Screen_String = Process_CardReader.port1_proc_cardread(original_approval_date, "1");
+                            Screen_String = Process_CardReader.port1_proc_cardread(inputmsg2, "1");
 
                             string Screen_String_cardReaderStyle = string.Empty;
-                            string Screen_String_temp2 = string.Empty;
+                            string serviceCode = string.Empty;
                             string Screen_String_field = string.Empty;
 
                             // A short answer (0051, K998, 0041) has no fields to parse.
@@ -191,7 +187,7 @@ namespace TalveRel
                                 Screen_String_field = Screen_String.Substring(tid + 1, fid - 1 - tid);
                                 //FallBack Flag
                                 tid = Screen_String.IndexOf("\u001C", (fid + 1));
-                                Screen_String_temp2 = Screen_String.Substring(fid + 1, tid - 1 - fid);
+                                serviceCode = Screen_String.Substring(fid + 1, tid - 1 - fid);
 
 
 
@@ -199,11 +195,11 @@ namespace TalveRel
                                 //Fall-Back check
                                 if (Screen_String_cardReaderStyle == "M")
                                 {
-                                    if (Screen_String_temp2.Substring(0,1) == "2" || Screen_String_temp2.Substring(0,1) == "6")
+                                    if (serviceCode.Substring(0,1) == "2" || serviceCode.Substring(0,1) == "6")
                                     {
 
                                         Process_Security.erase_memory_string(Screen_String);
-                                        Process_Security.erase_memory_string(cardInputMSG2_KIOSK);
+                                        Process_Security.erase_memory_string(cardData_KIOSK);
                                         security_pin_rc = 70;
                                         return security_pin_rc;
                                     }
@@ -219,7 +215,7 @@ namespace TalveRel
                                 // emptied, so the PIN/approval block below is skipped. The caller
                                 // sees "S000" until Unionpay_Approval_KIOSK_INTERNAL_SIGN stops
                                 // timer_Sign.
-                                cardInputMSG2_KIOSK = Screen_String;
+                                cardData_KIOSK = Screen_String;
                                 Screen_String = string.Empty;
                                 Process_Security.erase_memory_string(Screen_String);
 
@@ -237,7 +233,7 @@ namespace TalveRel
                     }
                     else
                     {
-                        Screen_String = Process_CardReader.port1_proc_cardread(original_approval_date, "1");
+                        Screen_String = Process_CardReader.port1_proc_cardread(inputmsg2, "1");
                     }
 
                     // isExternal set means approval waits for the external signature step, so no
@@ -264,12 +260,12 @@ namespace TalveRel
                                 // Amount example: "      150000" trims to 150000. Blank or
                                 // non-digit text makes Convert.ToInt32 throw FormatException, and
                                 // values above int.MaxValue throw OverflowException.
-                                string original_approval_date1 = inputmsg2.Substring(34, 12);
-                                original_approval_date1 = original_approval_date1.Trim();
+                                string amountText = inputmsg2.Substring(34, 12);
+                                amountText = amountText.Trim();
 
-                                int OutputAmount = Convert.ToInt32(original_approval_date1.Trim());
+                                int amount = Convert.ToInt32(amountText);
 
-                                security_pin_rc = svkGetPin(Convert.ToInt32(original_approval_date1.Trim()), 1, rawData);
+                                security_pin_rc = svkGetPin(amount, 1, rawData);
                 
 
                                 // On PIN failure its code is reported, and the reader is
@@ -311,7 +307,7 @@ namespace TalveRel
                                         }
                                         // Kept so incomplite_data can later send it with
                                         // msg_042099.
-                                        incomplite_credit = @Process_Message.incomplit_proc;
+                                        incomplite_credit = Process_Message.incomplit_proc;
                                         // The result is the formatted return code followed by the
                                         // host reply.
                                         Screen_String_code = Screen_String_temp + Screen_String_code;
@@ -331,7 +327,7 @@ namespace TalveRel
                             /* K-KIOSK 여부 확인 */
                             if (Define_Global.g_IS_KIOSK == "Y" && Define_Global.g_INTERNAL_SIGN == "Y")
                             {
-                                if (cardInputMSG2_KIOSK.Length <= 0)
+                                if (cardData_KIOSK.Length <= 0)
                                 {
                                     if (Define_Global.g_LOG_FLAG == "Y")
                                     {
@@ -339,7 +335,7 @@ namespace TalveRel
                                     }
 
                                     // Mode "4" reads the magnetic stripe.
-                                    Screen_String = Process_CardReader.port1_proc_cardread(original_approval_date, "4");
+                                    Screen_String = Process_CardReader.port1_proc_cardread(inputmsg2, "4");
 
                                     if (Screen_String.Length > 22 && Screen_String.Substring(10, 4) == "0000")
                                     {
@@ -347,7 +343,7 @@ namespace TalveRel
                                         // step and the method returns at once. outputMSG_form is
                                         // set here because the final assignment below is not
                                         // reached.
-                                        cardInputMSG2_KIOSK = Screen_String;
+                                        cardData_KIOSK = Screen_String;
                                         Screen_String = string.Empty;
                                         Process_Security.erase_memory_string(Screen_String);
                                         Define_Global.isSignCancel_Possible = true;
@@ -359,7 +355,7 @@ namespace TalveRel
                                 }
                                 else
                                 {
-                                    Screen_String = Process_CardReader.port1_proc_cardread(original_approval_date, "4");
+                                    Screen_String = Process_CardReader.port1_proc_cardread(inputmsg2, "4");
                                 }
 
 
@@ -397,7 +393,7 @@ namespace TalveRel
                                                 if (Screen_String_code.Substring(18, 4) != "0000")
                                                 {
                                                 }
-                                                incomplite_credit = @Process_Message.incomplit_proc;
+                                                incomplite_credit = Process_Message.incomplit_proc;
                                                 Screen_String_code = Screen_String_temp + Screen_String_code;
                                             }
                                         }
@@ -419,7 +415,7 @@ namespace TalveRel
                                 ADDText("K004");
                                 ADDText("MS 카드 리딩 시작");
 
-                                Screen_String = Process_CardReader.port1_proc_cardread(original_approval_date, "4");
+                                Screen_String = Process_CardReader.port1_proc_cardread(inputmsg2, "4");
                             }
 
                             if ((Screen_String.Length > 22) && (isExternal == false))
@@ -443,12 +439,12 @@ namespace TalveRel
                                     {
                                         // Same amount rule as the chip path: 12 characters at
                                         // offset 34, trimmed, parsed as Int32.
-                                        string original_approval_date1 = inputmsg2.Substring(34, 12);
-                                        original_approval_date1 = original_approval_date1.Trim();
+                                        string amountText = inputmsg2.Substring(34, 12);
+                                        amountText = amountText.Trim();
 
-                                        int OutputAmount = Convert.ToInt32(original_approval_date1.Trim());
+                                        int amount = Convert.ToInt32(amountText);
 
-                                        security_pin_rc = svkGetPin(Convert.ToInt32(original_approval_date1.Trim()), 1, rawData);
+                                        security_pin_rc = svkGetPin(amount, 1, rawData);
 
 
                                         Screen_String_temp = Common_Function.LeftZero_return(security_pin_rc);
@@ -484,7 +480,7 @@ namespace TalveRel
                                                 if (Screen_String_code.Substring(18, 4) != "0000")
                                                 {
                                                 }
-                                                incomplite_credit = @Process_Message.incomplit_proc;
+                                                incomplite_credit = Process_Message.incomplit_proc;
                                                 Screen_String_code = Screen_String_temp + Screen_String_code;
                                             }
                                         }
@@ -546,10 +542,10 @@ namespace TalveRel
 
             // Parsed before the mode check, so the amount must be valid in every mode or
             // Convert.ToInt32 throws.
-            string original_approval_date1 = inputmsg2.Substring(34, 12);
-            original_approval_date1 = original_approval_date1.Trim();
+            string amountText = inputmsg2.Substring(34, 12);
+            amountText = amountText.Trim();
 
-            int OutputAmount = Convert.ToInt32(original_approval_date1.Trim());
+            Convert.ToInt32(amountText);
 
             // Outside kiosk mode no PIN is collected: security_pin_rc stays 0 and password_out
             // stays empty.
@@ -624,7 +620,7 @@ namespace TalveRel
                     if (Screen_String_code.Substring(18, 4) != "0000")
                     {
                     }
-                    incomplite_credit = @Process_Message.incomplit_proc;
+                    incomplite_credit = Process_Message.incomplit_proc;
                     ADDText(Screen_String_temp + Screen_String_code);
                     Screen_String_code = Screen_String_temp + Screen_String_code;
                 }
@@ -683,7 +679,7 @@ namespace TalveRel
                 if (Screen_String_code.Substring(18, 4) != "0000")
                 {
                 }
-                incomplite_credit = @Process_Message.incomplit_proc;
+                incomplite_credit = Process_Message.incomplit_proc;
                 ADDText(Screen_String_temp + Screen_String_code);
                 Screen_String_code = Screen_String_temp + Screen_String_code;
             }
