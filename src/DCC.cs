@@ -108,13 +108,11 @@ namespace TalveRel
             textBox_Amount.Text = inputmsg.Substring(34, 12);
             textBox_Month.Text = inputmsg.Substring(32, 2);
 
-            int rc = 0;
             //문자열로 날라온 전문을 저장하기위해 사용.
             InputMSG_form = inputmsg;
 
             //승인전문생성.(여기는 전문을 보는 부분이기 때문에 전문을 생성하는데 거래를 처리하는 부분이 없다)
-            rc = DCC_Approval();
-            rc_form = rc;
+            rc_form = DCC_Approval();
         }
         Point mCurrentPosition = new Point(0, 0);
         private void DCC_Paint(object sender, PaintEventArgs e)
@@ -321,10 +319,8 @@ namespace TalveRel
         /// </summary>
         private void button_OK_Click(object sender, System.EventArgs e)
         {
-            int rc = -1;
             // 전문생성.
-            rc = DCC_Approval();
-            rc_form = rc;
+            rc_form = DCC_Approval();
         }
 
 
@@ -378,8 +374,7 @@ namespace TalveRel
 
                     log.write_file_string(1, "IC카드리딩시작");
 
-                    string TXN_Kind_ICCard = InputMsg;
-                    Card_Out_Msg = cr.port1_proc_cardread(TXN_Kind_ICCard, "1");
+                    Card_Out_Msg = cr.port1_proc_cardread(InputMsg, "1");
 
                     if (Card_Out_Msg.Length > 25) //return msg
                     {
@@ -403,26 +398,25 @@ namespace TalveRel
                             else
                             {
                                 ///////////////////////////
-                                rc = pm.msg_01001C_01001D(TXN_Kind_ICCard, Card_Out_Msg, out outputMsg);
-                                string TEMP_OUT = cf.LeftZero_return(rc);
+                                rc = pm.msg_01001C_01001D(InputMsg, Card_Out_Msg, out outputMsg);
+                                string rcText = cf.LeftZero_return(rc);
 
                                 if (rc < 0)
                                 {
-                                    ADDText(TEMP_OUT);
+                                    ADDText(rcText);
                                     ADDText("현금 영수증 카드 거래 실패");
-                                    outputMsg = TEMP_OUT;
+                                    outputMsg = rcText;
                                 }
                                 else if (rc == 8888)
                                 {
                                     ADDText(outputMsg);
                                     ADDText("현금 영수증 카드 거래 실패");
-                                    outputMsg = outputMsg;
                                 }
                                 else
                                 {                                   //출력 메세지					
                                     _ = outputMsg.Substring(18, 4) == "0000";
-                                    ADDText(TEMP_OUT + outputMsg);
-                                    outputMsg = TEMP_OUT + outputMsg;
+                                    ADDText(rcText + outputMsg);
+                                    outputMsg = rcText + outputMsg;
                                 }
                             }
                         }
@@ -434,7 +428,7 @@ namespace TalveRel
                             ADDText("K004");
                             ADDText("MS 카드 리딩 시작");
 
-                            Card_Out_Msg = cr.port1_proc_cardread(TXN_Kind_ICCard, "4");
+                            Card_Out_Msg = cr.port1_proc_cardread(InputMsg, "4");
 
                             if (Card_Out_Msg.Length > 25 && Card_Out_Msg.Substring(10, 4) == "0000")  // 리딩 성공
                             {
@@ -456,26 +450,25 @@ namespace TalveRel
                                 else
                                 {
                                     ///////////////////////////
-                                    rc = pm.msg_020040_042040(TXN_Kind_ICCard, Card_Out_Msg, out outputMsg);
-                                    string TEMP_OUT = cf.LeftZero_return(rc);
+                                    rc = pm.msg_020040_042040(InputMsg, Card_Out_Msg, out outputMsg);
+                                    string rcText = cf.LeftZero_return(rc);
 
                                     if (rc < 0)
                                     {
-                                        ADDText(TEMP_OUT);
+                                        ADDText(rcText);
                                         ADDText("MS 카드 거래 실패");
-                                        outputMsg = TEMP_OUT;
+                                        outputMsg = rcText;
                                     }
                                     else if (rc == 8888)
                                     {
                                         ADDText(outputMsg);
                                         ADDText("MS 카드 거래 실패");
-                                        outputMsg = outputMsg;
                                     }
                                     else
                                     {                                   //출력 메세지					
                                         _ = outputMsg.Substring(18, 4) == "0000";
-                                        ADDText(TEMP_OUT + outputMsg);
-                                        outputMsg = TEMP_OUT + outputMsg;
+                                        ADDText(rcText + outputMsg);
+                                        outputMsg = rcText + outputMsg;
                                     }
                                 }
                             }
