@@ -53,13 +53,9 @@ namespace TalveRel
             WindowState = FormWindowState.Minimized;
             ShowInTaskbar = false;
 
-            int i = 0;
-
             // Must be set before the call below, since CashCard_Approval reads InputMSG_form.
             InputMSG_form = inputmsg;
-            i = CashCard_Approval();
-
-            rc_form = i;
+            rc_form = CashCard_Approval();
         }
 
         private void CashCard_Paint(object sender, PaintEventArgs e) => ControlPaint.DrawBorder(e.Graphics, ClientRectangle, Color.DodgerBlue, 10, ButtonBorderStyle.Solid, Color.DodgerBlue, 10, ButtonBorderStyle.Solid, Color.DodgerBlue, 10, ButtonBorderStyle.Solid, Color.DodgerBlue, 10, ButtonBorderStyle.Solid);
@@ -123,7 +119,7 @@ namespace TalveRel
             rc = message.msg_K920("K920" + Define_Global.g_TERMINAL_NUMBER, 1, out signInfo);
             // The terminal key is the 16 characters after a 4-character prefix of the K920 reply.
             // Without it the host request below fails or is refused, and that ends the approval.
-            string terminalKey = rc == 0 ? signInfo.Substring(4, 0x10) : string.Empty;
+            string terminalKey = rc == 0 ? signInfo.Substring(4, 16) : string.Empty;
             if (Define_Global.isCardRead_Possible)
             {
                 // Cleared before the read. While the flag stays false, every later call, including
@@ -131,7 +127,7 @@ namespace TalveRel
                 Define_Global.isCardRead_Possible = false;
                 // Only input of exactly 102 characters is processed. Any other length skips the
                 // card read entirely and ends with an empty output message and rc 0.
-                if (input_proc_cashIC.Length == 0x66)
+                if (input_proc_cashIC.Length == 102)
                 {
                     ADDText("K081");
                     ADDText("IC 카드 리딩 시작");
@@ -156,8 +152,8 @@ namespace TalveRel
                         reader.eject_serial();
                         return rc;
                     }
-                    // 0x22b8 is 8888: the host refused, and its reply is the result.
-                    if (rc == 0x22b8)
+                    // 8888: the host refused, and its reply is the result.
+                    if (rc == 8888)
                     {
                         ADDText(responseMsg);
                         ADDText("IC 카드 거래 실패");
@@ -181,15 +177,15 @@ namespace TalveRel
                         ADDText("K997");
                         ADDText("카드 리딩 실패");
                         responseMsg = "K997";
-                        rc = 0x3e5;
+                        rc = 997;
                     }
-                    else if (cardReadData.Length >= 0x16)
+                    else if (cardReadData.Length >= 22)
                     {
                         // Reads of at least 22 characters carry a 4-character code at index 5, a
                         // 4-character status at index 10, and the card type at index 14.
                         if (cardReadData.Substring(5, 4) == "K140")
                         {
-                            cardType = cardReadData.Substring(0x0e, 1);
+                            cardType = cardReadData.Substring(14, 1);
                         }
                         else if (cardReadData.Substring(5, 4) == "K990")
                         {
@@ -205,7 +201,7 @@ namespace TalveRel
                                 ADDText("K997");
                                 ADDText("카드 리딩 실패");
                                 responseMsg = "K997";
-                                rc = 0x3e5;
+                                rc = 997;
                             }
                         }
                         else
@@ -213,12 +209,12 @@ namespace TalveRel
                             ADDText("K997");
                             ADDText("카드 리딩 실패");
                             responseMsg = "K997";
-                            rc = 0x3e5;
+                            rc = 997;
                         }
                     }
                     // This second pass classifies the read again. A "0051" read therefore logs
                     // both the failure text above and the cancel text here, and ends with
-                    // responseMsg "K083" and rc 83 (0x53).
+                    // responseMsg "K083" and rc 83.
                     if ((cardReadData != "") && !(cardReadData.Substring(0, 4) == "YYYY"))
                     {
                         if (cardReadData == "0051")
@@ -226,9 +222,9 @@ namespace TalveRel
                             ADDText("K083");
                             ADDText("카드 리딩 취소");
                             responseMsg = "K083";
-                            rc = 0x53;
+                            rc = 83;
                         }
-                        else if (cardReadData.Length >= 0x16)
+                        else if (cardReadData.Length >= 22)
                         {
                             // K005 is matched on the status field, whatever the code at index 5
                             // is.
@@ -253,7 +249,7 @@ namespace TalveRel
                                     ADDText("K997");
                                     ADDText("카드 리딩 실패");
                                     responseMsg = "K997";
-                                    rc = 0x3e5;
+                                    rc = 997;
                                 }
                             }
                             else if (cardReadData.Substring(5, 4) == "K140")
@@ -261,11 +257,11 @@ namespace TalveRel
                                 if (cardType == "3")
                                 {
                                     string pinBlock = "";
-                                    // 0xc01 is 3073 bytes. GetString on the whole buffer yields
+                                    // GetString on the whole 3073-byte buffer yields
                                     // 3073 characters, with trailing NUL characters wherever the
                                     // native call wrote less.
-                                    byte[] workBuffer = new byte[0xc01];
-                                    byte[] outBuffer = new byte[0xc01];
+                                    byte[] workBuffer = new byte[3073];
+                                    byte[] outBuffer = new byte[3073];
                                     Array.Clear(workBuffer, 0, workBuffer.Length);
                                     Array.Clear(outBuffer, 0, outBuffer.Length);
                                     string amountText = pProc_Cash_IC.Substring(140, 12);
@@ -349,7 +345,7 @@ namespace TalveRel
                                                 ADDText("IC 거래 실패");
                                                 responseMsg = rcText;
                                             }
-                                            else if (rc == 0x22b8)
+                                            else if (rc == 8888)
                                             {
                                                 ADDText(responseMsg);
                                                 ADDText("IC 거래 실패");
@@ -368,8 +364,8 @@ namespace TalveRel
                                 {
                                     string input_aid = "";
                                     StringBuilder builder = new StringBuilder();
-                                    byte[] workBuffer = new byte[0xc01];
-                                    byte[] outBuffer = new byte[0xc01];
+                                    byte[] workBuffer = new byte[3073];
+                                    byte[] outBuffer = new byte[3073];
                                     Array.Clear(workBuffer, 0, workBuffer.Length);
                                     Array.Clear(outBuffer, 0, outBuffer.Length);
                                     string amountText = pProc_Cash_IC.Substring(140, 12);
@@ -440,13 +436,13 @@ namespace TalveRel
                                         {
                                             // Each 16-character entry is followed by an 'A' separator.
                                             // With count 2 this builds 34 characters.
-                                            builder.Append(input_aid.Substring(j * 0x10, 0x10) + 'A');
+                                            builder.Append(input_aid.Substring(j * 16, 16) + 'A');
                                         }
                                         byte[] input_account = Encoding.Default.GetBytes(builder.ToString());
                                         // Covers 17 × count bytes, the builder's length, when each
                                         // character encodes to one byte. Each 0x41 ('A') is replaced
                                         // with byte value 30 before the call below.
-                                        for (int k = 0; k < (0x10 * count) + count; k++)
+                                        for (int k = 0; k < (16 * count) + count; k++)
                                         {
                                             if (input_account[k] == 0x41)
                                             {
@@ -585,9 +581,9 @@ namespace TalveRel
 
         private void button_Cancel_Click(object sender, EventArgs e)
         {
-            // 0x36 is 54, paired with "S054". Cancel neither closes the form nor stops an
+            // 54 is paired with "S054". Cancel neither closes the form nor stops an
             // approval. Invoking FormSendEvent with no subscriber throws NullReferenceException.
-            rc_form = 0x36;
+            rc_form = 54;
             outputMSG_form = "S054";
             FormSendEvent(sender);
         }
@@ -595,9 +591,7 @@ namespace TalveRel
         private void button_OK_Click(object sender, EventArgs e)
         {
             // Reruns the whole approval with the current InputMSG_form.
-            int rc = -1;
-            rc = CashCard_Approval();
-            rc_form = rc;
+            rc_form = CashCard_Approval();
         }
 
         protected override void Dispose(bool disposing) 
