@@ -12,9 +12,8 @@ namespace TalveRel
     {
         public byte[] ReadCNS()
         {
-            byte[] RK_CNS_1 = new byte[30];
             string text = "\x0000\x0002\u0005\u0000";
-            RK_CNS_1 = EB_common(0xd3, text);      // KEY 읽기
+            byte[] RK_CNS_1 = EB_common(0xd3, text);      // KEY 읽기
             return RK_CNS_1;
         }
         public void CheckTrans()
@@ -29,7 +28,7 @@ namespace TalveRel
         {
 
             string Currentyyyymmddhhmmss = DateTime.Now.ToString("yyyyMMddHHmmss");
-            string text = "" + Currentyyyymmddhhmmss + "CRC\u0003";
+            string text = Currentyyyymmddhhmmss + "CRC\u0003";
         }
         public void CancelPolling()
         {
@@ -53,12 +52,8 @@ namespace TalveRel
 		\*/
         public byte[] EB_common(byte code, String command)
         {
-            string command_string = string.Empty;
-
-            command_string = "" + command;
-
             // The command takes at least 6 bytes, its code at byte 5.
-            byte[] command_byte = Tobytes(command_string.PadRight(6, '\0'));
+            byte[] command_byte = Tobytes(command.PadRight(6, '\0'));
             command_byte[5] = code;
 
             Common_Function cf = new Common_Function();
@@ -66,12 +61,12 @@ namespace TalveRel
 
 
             byte[] msg_byte = new byte[30];
-            msg_byte[0] = (byte)0x02;
+            msg_byte[0] = 0x02;
             msg_byte = BMerge(msg_byte, command_byte, 1, command_byte.Length);
 
             byte[] crc_byte = new byte[10];
-            crc_byte[1] = (byte)BitConverter.GetBytes(LoByte(crc))[0];
-            crc_byte[0] = (byte)BitConverter.GetBytes(LoByte(crc))[1];
+            crc_byte[1] = BitConverter.GetBytes(LoByte(crc))[0];
+            crc_byte[0] = BitConverter.GetBytes(LoByte(crc))[1];
             crc_byte[2] = 0x03;
 
             msg_byte = BMerge(msg_byte, crc_byte, msg_byte.Length, 3);
